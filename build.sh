@@ -1,0 +1,8 @@
+#!/bin/bash
+# Builds both parts and the stand-ins into bin/ with Mono's mcs and gcc.
+set -e
+cd "$(dirname "$0")"
+mkdir -p bin
+gcc -shared -fPIC -O2 -o bin/libkernel32stub.so stubs/kernel32.c
+mcs -nologo -sdk:4.8 -out:bin/FileDispatcher.exe 001_FileDispatcher/src/FileDispatcher_2010.cs
+cp 001_FileDispatcher/src/FileDispatcher.exe.config 001_FileDispatcher/src/FileDispatcher.ini bin/
