@@ -85,6 +85,8 @@ namespace testprogram.testitem
         {
             FullScreen form = m_SelsatiaDevice.m_FullScreen;
             form.m_PressEsc = false;
+            // Takes the keyboard back for Esc, also after a message box has closed.
+            form.Focus();
             if (form.ClientSize.Width > 0 && form.ClientSize.Height > 0)
             {
                 touchWindowWidth = form.ClientSize.Width;

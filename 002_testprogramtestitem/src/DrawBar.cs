@@ -55,6 +55,8 @@ namespace testprogram.testitem
                     for (i2 = 0; i2 < m_NbOfFingerTest; i2++)
                     {
                         coordinate* pPt;
+                        // Each finger walks the corners from the start stage again.
+                        stage = Stage;
                         // Reads the field line_head, not the Line_Head parameter, so the argument
                         // has no effect on which strokes are checked.
                         pPt = *(line_head + i2);
@@ -150,6 +152,7 @@ namespace testprogram.testitem
                     for (i2 = 0; i2 < m_NbOfFingerTest; i2++)
                     {
                         coordinate* pPt;
+                        stage = Stage;
                         pPt = *(line_head + i2);
                         if (pPt == null)
                         {
@@ -218,6 +221,7 @@ namespace testprogram.testitem
                     for (i2 = 0; i2 < m_NbOfFingerTest; i2++)
                     {
                         coordinate* pPt;
+                        stage = Stage;
                         pPt = *(line_head + i2);
                         if (pPt == null)
                         {
@@ -276,6 +280,7 @@ namespace testprogram.testitem
                     for (i2 = 0; i2 < m_NbOfFingerTest; i2++)
                     {
                         coordinate* pPt;
+                        stage = Stage;
                         pPt = *(line_head + i2);
                         if (pPt == null)
                         {
