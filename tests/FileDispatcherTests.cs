@@ -35,7 +35,11 @@ public static class FileDispatcherTests
     /// <summary>Makes a station folder with ptool_testlog.txt and a CSV, runs the program there, returns the folder.</summary>
     static string RunWithCsv(string ini, string csvName, params string[] args)
     {
-        string dir = NewFolder();
+        return RunIn(NewFolder(), ini, csvName, args);
+    }
+
+    static string RunIn(string dir, string ini, string csvName, params string[] args)
+    {
         if (ini != null)
             File.WriteAllText(Path.Combine(dir, "FileDispatcher.ini"), ini);
         File.WriteAllText(Path.Combine(dir, "ptool_testlog.txt"), "log line");
@@ -63,7 +67,7 @@ public static class FileDispatcherTests
     static string Files(string dir)
     {
         return string.Join(" ", Directory.GetFiles(dir, "*", SearchOption.AllDirectories)
-            .Select(f => f.Substring(dir.Length + 1).Replace('\\', '/'))
+            .Select(f => f.Substring(dir.Length + 1))
             .Where(f => f != "FileDispatcher.ini" && f != "stdout").OrderBy(f => f, StringComparer.Ordinal));
     }
 
@@ -140,6 +144,11 @@ public static class FileDispatcherTests
         Harness.Equal("2026-12-24/PASS/CSV/results.csv 2026-12-24/PASS/Log/PASS_ptool_testlog_" + Stamp + ".txt", Files(root), "customized root");
         string dir = Run(Ini("UseCustomizedPath=T", "LogCSVFilePath=" + root + "/missing"), "JalriTec", "PASS", Stamp);
         Harness.Equal(true, File.Exists(Path.Combine(dir, "2026-12-24/PASS/CSV/results.csv")), "fallback to working folder");
+        // The sample ini's relative root is taken from the working folder, with real nested folders.
+        dir = NewFolder();
+        Directory.CreateDirectory(Path.Combine(dir, "Dispatched"));
+        RunIn(dir, Ini("UseCustomizedPath=T"), "results.csv", "JalriTec", "PASS", Stamp, "SN1");
+        Harness.Equal("2026-12-24/PASS/CSV/results.csv 2026-12-24/PASS/Log/PASS_SN1_ptool_testlog_" + Stamp + ".txt", Files(Path.Combine(dir, "Dispatched")), "relative root");
     }
 
     public static void TimestampComesFromTheClockWithoutThirdArgument()

@@ -186,6 +186,7 @@ namespace File_Dispatcher
         /// <summary>
         /// Checks existence on each call and overwrites the field with the working directory when
         /// the folder is missing, so later calls return the fallback too.
+        /// Hands back the full path, so a relative folder is taken from the working directory.
         /// </summary>
         public string getLogCSVFilePath()
         {
@@ -193,6 +194,7 @@ namespace File_Dispatcher
             {
                 LogCSVFilePath = Directory.GetCurrentDirectory();
             }
+            LogCSVFilePath = Path.GetFullPath(LogCSVFilePath);
 
             return LogCSVFilePath;
         }
