@@ -133,8 +133,9 @@ public static class FileDispatcherTests
     public static void WithoutIniTheDefaultsFileTheLogBesideItself()
     {
         string dir = Run(null, "JalriTec", "PASS", Stamp, "SN1");
-        Harness.Equal("SN1_ptool_testlog_" + Stamp + ".txt ptool_testlog.txt", Files(dir), "files");
+        Harness.Equal("SN1_ptool_testlog_" + Stamp + ".txt ptool_testlog.txt results.csv", Files(dir), "files");
         Harness.Equal("log line", Read(dir, "SN1_ptool_testlog_" + Stamp + ".txt"), "filed log");
+        Harness.Equal("a,b", Read(dir, "results.csv"), "csv kept in place");
     }
 
     public static void CustomizedRootIsUsedWhenItExistsElseTheWorkingFolder()
@@ -168,9 +169,13 @@ public static class FileDispatcherTests
         // Plain mode without date info: no date folder, and the CSV loses its "_YYYYMMDD_hhmmss".
         dir = RunWithCsv(Ini("AddPassFailHeader=F", "UseDateAndTimeInformation=F"), "results_" + Stamp + ".csv", "JalriTec", "PASS", Stamp, "SN1");
         Harness.Equal("PASS/CSV/results.csv PASS/Log/SN1_ptool_testlog.txt ptool_testlog.txt", Files(dir), "plain");
-        // A header flag that is neither T nor F copies no log.
+        // A header flag that is neither T nor F takes the plain naming.
         dir = Run(Ini("AddPassFailHeader=X"), "JalriTec", "PASS", Stamp, "SN1");
-        Harness.Equal("2026-12-24/PASS/CSV/results.csv ptool_testlog.txt", Files(dir), "no mode");
+        Harness.Equal("2026-12-24/PASS/CSV/results.csv 2026-12-24/PASS/Log/SN1_ptool_testlog_" + Stamp + ".txt ptool_testlog.txt", Files(dir), "no mode");
+        // Plain naming with no folder flags: the log is its own target and stays as it is.
+        dir = RunWithCsv(Ini("AddPassFailHeader=F", "UseDateAndTimeInformation=F", "CreatePassFailFolder=F"), "results_" + Stamp + ".csv", "JalriTec", "PASS", Stamp);
+        Harness.Equal("ptool_testlog.txt results_" + Stamp + ".csv", Files(dir), "own target");
+        Harness.Equal("log line", Read(dir, "ptool_testlog.txt"), "log kept");
     }
 
     public static void BarcodeFolderReplacesLogCsvFoldersForTheCurrentResult()

@@ -17,7 +17,7 @@ namespace File_Dispatcher
     /// <summary>
     /// Holds every setting as a raw string, loaded once in the constructor; flags are compared to
     /// the exact strings "T" or "F" elsewhere, so any other value (including an empty one from a
-    /// missing key) passes neither test.
+    /// missing key) passes neither test; only the log's plain naming takes any header flag but "T".
     /// </summary>
     class ReadINI
     {
@@ -467,11 +467,11 @@ namespace File_Dispatcher
                     // The extra copy must run before DeleteTXTFile, while the file still has the
                     // test log.
                     HandleAnotherLogFileProcess(fi, dt, iniFile, "LOG", args);
-                    HandleMainStoreFileProcess(fi, dt, iniFile, "LOG", args);
                     // After this the FileInfo points at a fresh empty file of the same name, so
                     // the status step below copies an empty file and then writes PASS or FAIL into
-                    // it.
-                    DeleteTXTFile(fi);
+                    // it; a log that is its own target is kept as it is.
+                    if (HandleMainStoreFileProcess(fi, dt, iniFile, "LOG", args) == 0)
+                        DeleteTXTFile(fi);
                     HandleSimpleContentLogFileProcess(fi, dt, iniFile, "LOG", args);
                 }
             }
@@ -480,7 +480,8 @@ namespace File_Dispatcher
         }
         /// <summary>
         /// Builds the target folder from the root by appending date, PASS/FAIL, Log/CSV and barcode
-        /// parts in that order, then copies the renamed file there; always returns 0.
+        /// parts in that order, then copies the renamed file there; returns 0 when a copy was made,
+        /// 1 when the file is its own target.
         /// </summary>
         public static int HandleMainStoreFileProcess(FileInfo fi, DateAndTimeStruct dt, ReadINI iniFile, string p_Type, string[] args)
         {
@@ -508,9 +509,7 @@ namespace File_Dispatcher
             strBarcodeBarcodePath = AddBarcodePath(iniFile, p_Type, strPath, args);
 
             //Add (1) File (2) DateTime information in file's name (3) Move file to right position
-            ModifyFileAndMoveFileToRightPosition(fi, iniFile, dt, p_Type, strBarcodeBarcodePath, args);
-
-            return 0;
+            return ModifyFileAndMoveFileToRightPosition(fi, iniFile, dt, p_Type, strBarcodeBarcodePath, args) ? 0 : 1;
         }
         /// <summary>
         /// Copies the log under a barcode-based name into the extra log folder; it needs the flag
@@ -621,7 +620,8 @@ namespace File_Dispatcher
                     else
                     {
                         // Same path as the source: OpenWrite does not truncate, but the file was
-                        // just recreated empty, so it ends up holding only the result text.
+                        // just recreated empty, so it ends up holding only the result text; a log
+                        // kept as its own target gets the result written over its start.
                         using (StreamWriter sw = new StreamWriter(fi.OpenWrite()))
                         {
                             sw.Flush();
@@ -708,10 +708,9 @@ namespace File_Dispatcher
 
             foreach (FileInfo fi in dir.GetFiles("*.csv"))
             {
-                HandleMainStoreFileProcess(fi, dt, iniFile, "CSV", args);
-                // Deletion runs after the dispatch call returns, whether or not that call made a
-                // copy.
-                DeleteCSVFile(fi);
+                // Only a CSV that was copied away is deleted.
+                if (HandleMainStoreFileProcess(fi, dt, iniFile, "CSV", args) == 0)
+                    DeleteCSVFile(fi);
             }
 
             return 0;
@@ -827,9 +826,10 @@ namespace File_Dispatcher
 
         /// <summary>
         /// Builds the target name and copies the file to p_Path, overwriting any file with that
-        /// name; the source is deleted by the caller.
+        /// name; returns false when no copy was made because the file is its own target. The source
+        /// is deleted by the caller.
         /// </summary>
-        public static void ModifyFileAndMoveFileToRightPosition(FileInfo fi, ReadINI iniFile, DateAndTimeStruct dt, string p_Type, string p_Path, string[] args)
+        public static bool ModifyFileAndMoveFileToRightPosition(FileInfo fi, ReadINI iniFile, DateAndTimeStruct dt, string p_Type, string p_Path, string[] args)
         {
             string strFileName;
 
@@ -879,7 +879,7 @@ namespace File_Dispatcher
                             fi.CopyTo(p_Path + "\\" + strFileName, true);
                         }
                         // Returning here keeps the later branches from making a second copy.
-                        return;
+                        return true;
                     }
                 }
 
@@ -925,13 +925,13 @@ namespace File_Dispatcher
                         {
                             fi.CopyTo(p_Path + "\\" + strFileName, true);
                         }
-                        return;
+                        return true;
                     }
                 }
 
-                // Third mode, with no result in the name; if the header flag is neither "T" nor
-                // "F", none of the three modes copies the log.
-                if (iniFile.getAddPassFailHeader() == "F")
+                // Third mode, with no result in the name; it also takes a header flag that is
+                // neither "T" nor "F", such as a missing key.
+                if (iniFile.getAddPassFailHeader() != "T")
                 {
                     strFileName = fi.Name;
                     String subString = fi.Name.Substring(0, fi.Name.LastIndexOf("."));
@@ -961,6 +961,10 @@ namespace File_Dispatcher
                         }
                     }
 
+                    // Without barcode and date info in the working directory the log is already its
+                    // own target.
+                    if (p_Path + "\\" + strFileName == fi.Directory + "\\" + fi.Name)
+                        return false;
                     fi.CopyTo(p_Path + "\\" + strFileName, true);
                 }
             }
@@ -987,7 +991,10 @@ namespace File_Dispatcher
 
                     fi.CopyTo(p_Path + "\\" + subString, true);
                 }
+                else
+                    return false;
             }
+            return true;
         }
 
         /// <summary>
