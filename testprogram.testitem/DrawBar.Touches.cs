@@ -213,7 +213,7 @@ namespace testprogram.testitem
             {
                 m_TouchStillComing = 0;
                 m_AnyFingerRemoveFlag = true;
-                int reached = check_cloclwise_one_stage((coordinate_head*)line_head, m_DrawTestStage);
+                int reached = check_clockwise_one_stage((coordinate_head*)line_head, m_DrawTestStage);
                 m_DrawTestLineCnt++;
                 if (reached == 4)
                 {

@@ -16,7 +16,7 @@ namespace testprogram.testitem
         /// stroke is missing, starts outside its corner, or never left its starting corner, or the
         /// first stage at which any stroke strayed off the frame band if that is lower.
         /// </summary>
-        public unsafe int check_cloclwise_one_stage(coordinate_head* Line_Head, int Stage)
+        public unsafe int check_clockwise_one_stage(coordinate_head* Line_Head, int Stage)
         {
             int CornerX, CornerY, In_Out;
             int stage;
@@ -721,7 +721,7 @@ namespace testprogram.testitem
             }
             else if(SubType == 2)
             {
-                // Uses the same 96/25.4 pixels-per-mm scaling as check_cloclwise_one_stage.
+                // Uses the same 96/25.4 pixels-per-mm scaling as check_clockwise_one_stage.
                 CornerX = (int)(((double)m_PathWidth) * 3.779527559055 * ((double)touchWindowWidth / (double)m_MaxResolutionWidth));
                 CornerY = (int)(((double)m_PathWidth) * 3.779527559055 * ((double)touchWindowHeight / (double)m_MaxResolutionHeight));
                 h1 = (int)(((double)m_FrameWidth) * 3.779527559055 * ((double)touchWindowWidth / (double)m_MaxResolutionWidth));

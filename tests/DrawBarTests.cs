@@ -168,7 +168,7 @@ public static unsafe class DrawBarTests
     static int Stage(int stage, params int[][] strokes)
     {
         DrawBar item = Strokes(strokes);
-        return item.check_cloclwise_one_stage((coordinate_head*)item.line_head, stage);
+        return item.check_clockwise_one_stage((coordinate_head*)item.line_head, stage);
     }
 
     public static void ClockwiseStagesFollowTheFrameBand()
@@ -183,7 +183,7 @@ public static unsafe class DrawBarTests
         Harness.Equal(4, Stage(3, new[] { 10, 990, 10, 500, 10, 10, 10, 10 }), "last side");
         DrawBar twoFingers = Strokes(lap);
         twoFingers.m_NbOfFingerTest = 2;
-        Harness.Equal(-1, twoFingers.check_cloclwise_one_stage(null, 0), "missing finger");
+        Harness.Equal(-1, twoFingers.check_clockwise_one_stage(null, 0), "missing finger");
     }
 
     public static void FirstAndLastPointBoxes()
