@@ -486,17 +486,17 @@ namespace File_Dispatcher
         public static int HandleMainStoreFileProcess(FileInfo fi, DateAndTimeStruct dt, ReadINI iniFile, string p_Type, string[] args)
         {
             string strPath = "";
-            string strBarcodeBarcodePath = "";
+            string strBarcodePath = "";
 
             // getLogCSVFilePath already falls back to the working directory when the folder is
             // missing.
             if (iniFile.getUseCustomizedPath() == "T")
             {
-                strPath = iniFile.getLogCSVFilePath().ToString();
+                strPath = iniFile.getLogCSVFilePath();
             }
             else
             {
-                strPath = Directory.GetCurrentDirectory().ToString();
+                strPath = Directory.GetCurrentDirectory();
             }
 
             // Example: with date, PASS/FAIL and Log/CSV folders on, a passing log goes to
@@ -506,10 +506,10 @@ namespace File_Dispatcher
             strPath = AddPassFailPath(iniFile, strPath, args);
             strPath = AddLogCSVPath(iniFile, p_Type, strPath, args);
 
-            strBarcodeBarcodePath = AddBarcodePath(iniFile, p_Type, strPath, args);
+            strBarcodePath = AddBarcodePath(iniFile, p_Type, strPath, args);
 
             //Add (1) File (2) DateTime information in file's name (3) Move file to right position
-            return ModifyFileAndMoveFileToRightPosition(fi, iniFile, dt, p_Type, strBarcodeBarcodePath, args) ? 0 : 1;
+            return ModifyFileAndMoveFileToRightPosition(fi, iniFile, dt, p_Type, strBarcodePath, args) ? 0 : 1;
         }
         /// <summary>
         /// Copies the log under a barcode-based name into the extra log folder; it needs the flag
