@@ -122,14 +122,14 @@ namespace testprogram.testitem
             trackedTouchesGfxCopy.Clear(Color.White);
             if (m_DrawType == 1)
             {
-                int ad = (int)(((double)m_PathWidth) * 3.779527559055 * ((double)touchWindowWidth / (double)m_MaxResolutionWidth));
-                int adY = (int)(((double)m_PathWidth) * 3.779527559055 * ((double)touchWindowHeight / (double)m_MaxResolutionHeight));
-                int cx = (int)(((double)m_FrameWidth) * 3.779527559055 * ((double)touchWindowWidth / (double)m_MaxResolutionWidth));
-                int cy = (int)(((double)m_FrameWidth) * 3.779527559055 * ((double)touchWindowHeight / (double)m_MaxResolutionHeight));
+                int pathX = (int)(m_PathWidth * 3.779527559055 * ((double)touchWindowWidth / m_MaxResolutionWidth));
+                int pathY = (int)(m_PathWidth * 3.779527559055 * ((double)touchWindowHeight / m_MaxResolutionHeight));
+                int frameX = (int)(m_FrameWidth * 3.779527559055 * ((double)touchWindowWidth / m_MaxResolutionWidth));
+                int frameY = (int)(m_FrameWidth * 3.779527559055 * ((double)touchWindowHeight / m_MaxResolutionHeight));
                 using (Brush band = new SolidBrush(Color.LightGray))
                 {
-                    trackedTouchesGfxCopy.FillRectangle(band, cx, cy, touchWindowWidth - 2 * cx, touchWindowHeight - 2 * cy);
-                    trackedTouchesGfxCopy.FillRectangle(Brushes.White, cx + ad, cy + adY, touchWindowWidth - 2 * (cx + ad), touchWindowHeight - 2 * (cy + adY));
+                    trackedTouchesGfxCopy.FillRectangle(band, frameX, frameY, touchWindowWidth - 2 * frameX, touchWindowHeight - 2 * frameY);
+                    trackedTouchesGfxCopy.FillRectangle(Brushes.White, frameX + pathX, frameY + pathY, touchWindowWidth - 2 * (frameX + pathX), touchWindowHeight - 2 * (frameY + pathY));
                 }
             }
             if (free)

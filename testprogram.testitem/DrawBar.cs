@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 using cttrktch;
-using testprogram.testitem;
 
 namespace testprogram.testitem
 {
@@ -18,48 +17,48 @@ namespace testprogram.testitem
         /// </summary>
         public unsafe int check_clockwise_one_stage(coordinate_head* Line_Head, int Stage)
         {
-            int CornerX, CornerY, In_Out;
+            int FrameX, FrameY, Reached_Stage;
             int stage;
             int rtn;
 
-            int mXad = 0;
-            int mYad = 0;
+            int PathX = 0;
+            int PathY = 0;
             int Out_Stage = -1;
             // 10 is above any reachable stage, so it stays 10 unless some point leaves the frame
             // band.
             int CloseLine_OutPutFail = 10;
             stage = 0;
             rtn = 0;
-            In_Out = 0;
-            int i2;
+            Reached_Stage = 0;
+            int i;
 
             // The factor 3.779527559055 is 96/25.4, pixels per millimetre at 96 DPI, so the
             // millimetre widths become pixels at the panel's resolution and are then scaled to the
             // touch window. For example, a 10 mm path on a 1920 px screen with a 960 px window
             // gives 10 * 3.78 * 0.5 = 18 px.
-            mXad = (int)(((double)m_PathWidth) * 3.779527559055 * ((double)touchWindowWidth / (double)m_MaxResolutionWidth));
-            mYad = (int)(((double)m_PathWidth) * 3.779527559055 * ((double)touchWindowHeight / (double)m_MaxResolutionHeight));
-            // CornerX/CornerY is the frame margin measured from the window edge, and mXad/mYad is
-            // the band width inside it. A corner box is therefore [Corner, Corner + ad] measured
+            PathX = (int)(m_PathWidth * 3.779527559055 * ((double)touchWindowWidth / m_MaxResolutionWidth));
+            PathY = (int)(m_PathWidth * 3.779527559055 * ((double)touchWindowHeight / m_MaxResolutionHeight));
+            // FrameX/FrameY is the frame margin measured from the window edge, and PathX/PathY is
+            // the band width inside it. A corner box is therefore [Frame, Frame + Path] measured
             // in from each edge.
-            CornerX = (int)(((double)m_FrameWidth) * 3.779527559055 * ((double)touchWindowWidth / (double)m_MaxResolutionWidth));
-            CornerY = (int)(((double)m_FrameWidth) * 3.779527559055 * ((double)touchWindowHeight / (double)m_MaxResolutionHeight));
+            FrameX = (int)(m_FrameWidth * 3.779527559055 * ((double)touchWindowWidth / m_MaxResolutionWidth));
+            FrameY = (int)(m_FrameWidth * 3.779527559055 * ((double)touchWindowHeight / m_MaxResolutionHeight));
 
             switch (Stage)
             {
                 case 0:
-                    In_Out = 10;
+                    Reached_Stage = 10;
                     stage = 0;
-                    // Every finger's stroke must pass, and In_Out keeps the worst (lowest) stage
-                    // reached by any finger.
-                    for (i2 = 0; i2 < m_NbOfFingerTest; i2++)
+                    // Every finger's stroke must pass, and Reached_Stage keeps the worst (lowest)
+                    // stage reached by any finger.
+                    for (i = 0; i < m_NbOfFingerTest; i++)
                     {
                         coordinate* pPt;
                         // Each finger walks the corners from the start stage again.
                         stage = Stage;
                         // Reads the field line_head, not the Line_Head parameter, so the argument
                         // has no effect on which strokes are checked.
-                        pPt = *(line_head + i2);
+                        pPt = *(line_head + i);
                         if (pPt == null)
                         {
                             rtn = -1;
@@ -73,7 +72,7 @@ namespace testprogram.testitem
                             stY = pPt->Y;
                             // The stroke must begin inside the top-left corner box, or the whole
                             // check fails right away.
-                            if ((stX < CornerX) || (stX > CornerX + mXad) || (stY < CornerY) || (stY > mYad + CornerY))
+                            if ((stX < FrameX) || (stX > FrameX + PathX) || (stY < FrameY) || (stY > PathY + FrameY))
                             {
                                 rtn = -1;
                                 return rtn;
@@ -86,9 +85,9 @@ namespace testprogram.testitem
                                 // side bands (or beyond the top/bottom edges) and also outside
                                 // both horizontal bands (or beyond the left/right edges). That is,
                                 // it is in the interior or outside the frame.
-                                if (((pPt->X > CornerX + mXad) || (pPt->X < CornerX)) && ((pPt->X < (touchWindowWidth - (CornerX + mXad)) || pPt->X > touchWindowWidth - CornerX)) || ((pPt->Y > touchWindowHeight - CornerY) || (pPt->Y < CornerY)))
+                                if (((pPt->X > FrameX + PathX) || (pPt->X < FrameX)) && ((pPt->X < (touchWindowWidth - (FrameX + PathX)) || pPt->X > touchWindowWidth - FrameX)) || ((pPt->Y > touchWindowHeight - FrameY) || (pPt->Y < FrameY)))
                                 {
-                                    if (((pPt->Y > CornerY + mYad) || (pPt->Y < CornerY)) && ((pPt->Y < (touchWindowHeight - (CornerY + mYad))) || pPt->Y > touchWindowHeight - CornerY) || ((pPt->X > touchWindowWidth - CornerX) || (pPt->X < CornerX)))
+                                    if (((pPt->Y > FrameY + PathY) || (pPt->Y < FrameY)) && ((pPt->Y < (touchWindowHeight - (FrameY + PathY))) || pPt->Y > touchWindowHeight - FrameY) || ((pPt->X > touchWindowWidth - FrameX) || (pPt->X < FrameX)))
                                     {
                                         // Records the stage in progress when the stroke first
                                         // strayed, keeping the earliest such stage across all
@@ -104,7 +103,7 @@ namespace testprogram.testitem
                                 // window.
                                 if (stage == 0)
                                 {
-                                    if (((pPt->X >= touchWindowWidth - (CornerX + mXad)) && (pPt->X <= (touchWindowWidth - CornerX))) && ((pPt->Y >= CornerY) && (pPt->Y <= (mYad + CornerY))))
+                                    if (((pPt->X >= touchWindowWidth - (FrameX + PathX)) && (pPt->X <= (touchWindowWidth - FrameX))) && ((pPt->Y >= FrameY) && (pPt->Y <= (PathY + FrameY))))
                                     {
                                         stage = 1;
 
@@ -112,7 +111,7 @@ namespace testprogram.testitem
                                 }
                                 if (stage == 1)
                                 {
-                                    if (((pPt->X >= touchWindowWidth - (CornerX + mXad)) && (pPt->X <= (touchWindowWidth - CornerX))) && ((pPt->Y >= (touchWindowHeight - (mYad + CornerY))) && (pPt->Y <= (touchWindowHeight - CornerY))))
+                                    if (((pPt->X >= touchWindowWidth - (FrameX + PathX)) && (pPt->X <= (touchWindowWidth - FrameX))) && ((pPt->Y >= (touchWindowHeight - (PathY + FrameY))) && (pPt->Y <= (touchWindowHeight - FrameY))))
                                     {
                                         stage = 2;
 
@@ -120,14 +119,14 @@ namespace testprogram.testitem
                                 }
                                 if (stage == 2)
                                 {
-                                    if (((pPt->X >= CornerX) && (pPt->X <= (CornerX + mXad))) && ((pPt->Y >= (touchWindowHeight - (mYad + CornerY))) && (pPt->Y <= (touchWindowHeight - CornerY))))
+                                    if (((pPt->X >= FrameX) && (pPt->X <= (FrameX + PathX))) && ((pPt->Y >= (touchWindowHeight - (PathY + FrameY))) && (pPt->Y <= (touchWindowHeight - FrameY))))
                                     {
                                         stage = 3;
                                     }
                                 }
                                 if (stage == 3)
                                 {
-                                    if (((pPt->X >= CornerX) && (pPt->X <= (CornerX + mXad))) && ((pPt->Y >= CornerY) && (pPt->Y <= (mYad + CornerY))))
+                                    if (((pPt->X >= FrameX) && (pPt->X <= (FrameX + PathX))) && ((pPt->Y >= FrameY) && (pPt->Y <= (PathY + FrameY))))
                                     {
                                         stage = 4;
 
@@ -135,25 +134,25 @@ namespace testprogram.testitem
                                 }
                                 pPt = pPt->next;
                             }
-                            // Finished strokes reduce In_Out to the smallest stage reached, so one
-                            // slow finger lowers the result for all of them.
-                            if (stage <= In_Out)
-                                In_Out = stage;
+                            // Finished strokes reduce Reached_Stage to the smallest stage reached, so
+                            // one slow finger lowers the result for all of them.
+                            if (stage <= Reached_Stage)
+                                Reached_Stage = stage;
                         }
                     }
                     // A result equal to the starting stage means no corner was reached, so it is
                     // reported as -1.
-                    if (In_Out == 0)
-                        In_Out = -1;
+                    if (Reached_Stage == 0)
+                        Reached_Stage = -1;
                     break;
                 case 1:
-                    In_Out = 10;
+                    Reached_Stage = 10;
                     stage = 1;
-                    for (i2 = 0; i2 < m_NbOfFingerTest; i2++)
+                    for (i = 0; i < m_NbOfFingerTest; i++)
                     {
                         coordinate* pPt;
                         stage = Stage;
-                        pPt = *(line_head + i2);
+                        pPt = *(line_head + i);
                         if (pPt == null)
                         {
                             rtn = -1;
@@ -166,16 +165,16 @@ namespace testprogram.testitem
                             stX = pPt->X;
                             stY = pPt->Y;
                             // The stroke must begin in the top-right corner box.
-                            if ((stX < (touchWindowWidth - (CornerX + mXad))) || (stX > (touchWindowWidth - CornerX)) || (stY < (CornerY)) || (stY > (mYad + CornerY)))
+                            if ((stX < (touchWindowWidth - (FrameX + PathX))) || (stX > (touchWindowWidth - FrameX)) || (stY < (FrameY)) || (stY > (PathY + FrameY)))
                             {
                                 rtn = -1;
                                 return rtn;
                             }
                             while (pPt->next != null)
                             {
-                                if ((((pPt->X > CornerX + mXad) || (pPt->X < CornerX)) && ((pPt->X < (touchWindowWidth - (CornerX + mXad)) || pPt->X > touchWindowWidth - CornerX))) || ((pPt->Y > touchWindowHeight - CornerY) || (pPt->Y < CornerY)))
+                                if ((((pPt->X > FrameX + PathX) || (pPt->X < FrameX)) && ((pPt->X < (touchWindowWidth - (FrameX + PathX)) || pPt->X > touchWindowWidth - FrameX))) || ((pPt->Y > touchWindowHeight - FrameY) || (pPt->Y < FrameY)))
                                 {
-                                    if (((pPt->Y > CornerY + mYad) || (pPt->Y < CornerY)) && ((pPt->Y < (touchWindowHeight - (CornerY + mYad))) || pPt->Y > touchWindowHeight - CornerY) || (((pPt->X > touchWindowWidth - CornerX) || (pPt->X < CornerX))))
+                                    if (((pPt->Y > FrameY + PathY) || (pPt->Y < FrameY)) && ((pPt->Y < (touchWindowHeight - (FrameY + PathY))) || pPt->Y > touchWindowHeight - FrameY) || (((pPt->X > touchWindowWidth - FrameX) || (pPt->X < FrameX))))
                                     {
                                         Out_Stage = stage;
                                         if (Out_Stage < CloseLine_OutPutFail)
@@ -184,7 +183,7 @@ namespace testprogram.testitem
                                 }
                                 if (stage == 1)
                                 {
-                                    if (((pPt->X >= touchWindowWidth - (CornerX + mXad)) && (pPt->X <= touchWindowWidth - CornerX)) && ((pPt->Y >= (touchWindowHeight - (mYad + CornerY))) && (pPt->Y <= (touchWindowHeight - CornerY))))
+                                    if (((pPt->X >= touchWindowWidth - (FrameX + PathX)) && (pPt->X <= touchWindowWidth - FrameX)) && ((pPt->Y >= (touchWindowHeight - (PathY + FrameY))) && (pPt->Y <= (touchWindowHeight - FrameY))))
                                     {
                                         stage = 2;
 
@@ -192,14 +191,14 @@ namespace testprogram.testitem
                                 }
                                 if (stage == 2)
                                 {
-                                    if (((pPt->X >= CornerX) && (pPt->X <= (CornerX + mXad))) && ((pPt->Y >= (touchWindowHeight - (mYad + CornerY))) && (pPt->Y <= (touchWindowHeight - CornerY))))
+                                    if (((pPt->X >= FrameX) && (pPt->X <= (FrameX + PathX))) && ((pPt->Y >= (touchWindowHeight - (PathY + FrameY))) && (pPt->Y <= (touchWindowHeight - FrameY))))
                                     {
                                         stage = 3;
                                     }
                                 }
                                 if (stage == 3)
                                 {
-                                    if (((pPt->X >= CornerX) && (pPt->X <= (CornerX + mXad))) && ((pPt->Y >= CornerY) && (pPt->Y <= (mYad + CornerY))))
+                                    if (((pPt->X >= FrameX) && (pPt->X <= (FrameX + PathX))) && ((pPt->Y >= FrameY) && (pPt->Y <= (PathY + FrameY))))
                                     {
                                         stage = 4;
 
@@ -207,22 +206,22 @@ namespace testprogram.testitem
                                 }
                                 pPt = pPt->next;
                             }
-                            if (stage <= In_Out)
-                                In_Out = stage;
+                            if (stage <= Reached_Stage)
+                                Reached_Stage = stage;
                         }
                     }
                     // Stage 1 start: no progress is reported as -1.
-                    if (In_Out == 1)
-                        In_Out = -1;
+                    if (Reached_Stage == 1)
+                        Reached_Stage = -1;
                     break;
                 case 2:
-                    In_Out = 10;
+                    Reached_Stage = 10;
                     stage = 2;
-                    for (i2 = 0; i2 < m_NbOfFingerTest; i2++)
+                    for (i = 0; i < m_NbOfFingerTest; i++)
                     {
                         coordinate* pPt;
                         stage = Stage;
-                        pPt = *(line_head + i2);
+                        pPt = *(line_head + i);
                         if (pPt == null)
                         {
                             rtn = -1;
@@ -235,16 +234,16 @@ namespace testprogram.testitem
                             stX = pPt->X;
                             stY = pPt->Y;
                             // The stroke must begin in the bottom-right corner box.
-                            if ((stX < (touchWindowWidth - (CornerX + mXad))) || (stX > touchWindowWidth - CornerX) || (stY < (touchWindowHeight - (CornerY + mYad))) || (stY > (touchWindowHeight - CornerY)))
+                            if ((stX < (touchWindowWidth - (FrameX + PathX))) || (stX > touchWindowWidth - FrameX) || (stY < (touchWindowHeight - (FrameY + PathY))) || (stY > (touchWindowHeight - FrameY)))
                             {
                                 rtn = -1;
                                 return rtn;
                             }
                             while (pPt->next != null)
                             {
-                                if ((((pPt->X > CornerX + mXad) || (pPt->X < CornerX)) && ((pPt->X < (touchWindowWidth - (CornerX + mXad)) || pPt->X > touchWindowWidth - CornerX))) || ((pPt->Y > touchWindowHeight - CornerY) || (pPt->Y < CornerY)))
+                                if ((((pPt->X > FrameX + PathX) || (pPt->X < FrameX)) && ((pPt->X < (touchWindowWidth - (FrameX + PathX)) || pPt->X > touchWindowWidth - FrameX))) || ((pPt->Y > touchWindowHeight - FrameY) || (pPt->Y < FrameY)))
                                 {
-                                    if (((pPt->Y > CornerY + mYad) || (pPt->Y < CornerY)) && ((pPt->Y < (touchWindowHeight - (CornerY + mYad))) || pPt->Y > touchWindowHeight - CornerY) || (((pPt->X > touchWindowWidth - CornerX) || (pPt->X < CornerX))))
+                                    if (((pPt->Y > FrameY + PathY) || (pPt->Y < FrameY)) && ((pPt->Y < (touchWindowHeight - (FrameY + PathY))) || pPt->Y > touchWindowHeight - FrameY) || (((pPt->X > touchWindowWidth - FrameX) || (pPt->X < FrameX))))
                                     {
                                         Out_Stage = stage;
                                         if (Out_Stage < CloseLine_OutPutFail)
@@ -253,35 +252,35 @@ namespace testprogram.testitem
                                 }
                                 if (stage == 2)
                                 {
-                                    if (((pPt->X >= CornerX) && (pPt->X <= (CornerX + mXad))) && ((pPt->Y >= (touchWindowHeight - (mYad + CornerY))) && (pPt->Y <= (touchWindowHeight - CornerY))))
+                                    if (((pPt->X >= FrameX) && (pPt->X <= (FrameX + PathX))) && ((pPt->Y >= (touchWindowHeight - (PathY + FrameY))) && (pPt->Y <= (touchWindowHeight - FrameY))))
                                     {
                                         stage = 3;
                                     }
                                 }
                                 if (stage == 3)
                                 {
-                                    if (((pPt->X >= CornerX) && (pPt->X <= (CornerX + mXad))) && ((pPt->Y >= CornerY) && (pPt->Y <= (mYad + CornerY))))
+                                    if (((pPt->X >= FrameX) && (pPt->X <= (FrameX + PathX))) && ((pPt->Y >= FrameY) && (pPt->Y <= (PathY + FrameY))))
                                     {
                                         stage = 4;
                                     }
                                 }
                                 pPt = pPt->next;
                             }
-                            if (stage <= In_Out)
-                                In_Out = stage;
+                            if (stage <= Reached_Stage)
+                                Reached_Stage = stage;
                         }
                     }
-                    if (In_Out == 2)
-                        In_Out = -1;
+                    if (Reached_Stage == 2)
+                        Reached_Stage = -1;
                     break;
                 case 3:
-                    In_Out = 10;
+                    Reached_Stage = 10;
                     stage = 3;
-                    for (i2 = 0; i2 < m_NbOfFingerTest; i2++)
+                    for (i = 0; i < m_NbOfFingerTest; i++)
                     {
                         coordinate* pPt;
                         stage = Stage;
-                        pPt = *(line_head + i2);
+                        pPt = *(line_head + i);
                         if (pPt == null)
                         {
                             rtn = -1;
@@ -295,16 +294,16 @@ namespace testprogram.testitem
                             stY = pPt->Y;
                             // The stroke must begin in the bottom-left corner box. The only
                             // remaining target is top-left, which gives stage 4.
-                            if ((stX < CornerX) || (stX > (CornerX + mXad)) || (stY < (touchWindowHeight - (CornerY + mYad))) || (stY > (touchWindowHeight - CornerY)))
+                            if ((stX < FrameX) || (stX > (FrameX + PathX)) || (stY < (touchWindowHeight - (FrameY + PathY))) || (stY > (touchWindowHeight - FrameY)))
                             {
                                 rtn = -1;
                                 return rtn;
                             }
                             while (pPt->next != null)
                             {
-                                if ((((pPt->X > CornerX + mXad) || (pPt->X < CornerX)) && ((pPt->X < (touchWindowWidth - (CornerX + mXad)) || pPt->X > touchWindowWidth - CornerX))) || ((pPt->Y > touchWindowHeight - CornerY) || (pPt->Y < CornerY)))
+                                if ((((pPt->X > FrameX + PathX) || (pPt->X < FrameX)) && ((pPt->X < (touchWindowWidth - (FrameX + PathX)) || pPt->X > touchWindowWidth - FrameX))) || ((pPt->Y > touchWindowHeight - FrameY) || (pPt->Y < FrameY)))
                                 {
-                                    if (((pPt->Y > CornerY + mYad) || (pPt->Y < CornerY)) && ((pPt->Y < (touchWindowHeight - (CornerY + mYad))) || pPt->Y > touchWindowHeight - CornerY) || (((pPt->X > touchWindowWidth - CornerX) || (pPt->X < CornerX))))
+                                    if (((pPt->Y > FrameY + PathY) || (pPt->Y < FrameY)) && ((pPt->Y < (touchWindowHeight - (FrameY + PathY))) || pPt->Y > touchWindowHeight - FrameY) || (((pPt->X > touchWindowWidth - FrameX) || (pPt->X < FrameX))))
                                     {
                                         Out_Stage = stage;
                                         if (Out_Stage < CloseLine_OutPutFail)
@@ -313,26 +312,26 @@ namespace testprogram.testitem
                                 }
                                 if (stage == 3)
                                 {
-                                    if (((pPt->X >= CornerX) && (pPt->X <= (CornerX + mXad))) && ((pPt->Y >= CornerY) && (pPt->Y <= (mYad + CornerY))))
+                                    if (((pPt->X >= FrameX) && (pPt->X <= (FrameX + PathX))) && ((pPt->Y >= FrameY) && (pPt->Y <= (PathY + FrameY))))
                                     {
                                         stage = 4;
                                     }
                                 }
                                 pPt = pPt->next;
                             }
-                            if (stage <= In_Out)
-                                In_Out = stage;
+                            if (stage <= Reached_Stage)
+                                Reached_Stage = stage;
                         }
                     }
-                    if (In_Out == 3)
-                        In_Out = -1;
+                    if (Reached_Stage == 3)
+                        Reached_Stage = -1;
                     break;
             }
             // An off-path stage lower than the reached corner overrides it, so straying at stage 1
             // caps the result at 1 even after a full lap.
-            if (CloseLine_OutPutFail < In_Out)
-                In_Out = CloseLine_OutPutFail;
-            rtn = In_Out;
+            if (CloseLine_OutPutFail < Reached_Stage)
+                Reached_Stage = CloseLine_OutPutFail;
+            rtn = Reached_Stage;
             return rtn;
         }
 
@@ -700,32 +699,32 @@ namespace testprogram.testitem
 
         /// <summary>
         /// Checks where one stroke starts and ends. SubType 1 sizes boxes from physical
-        /// width/height, and SubType 2 uses millimetre-to-pixel scaling. h1/h2 is the frame margin
-        /// and CornerX/CornerY the box size, so a box spans [h, h + Corner] from an edge. Returns
+        /// width/height, and SubType 2 uses millimetre-to-pixel scaling. FrameX/FrameY is the frame
+        /// margin and PathX/PathY the box size, so a box spans [Frame, Frame + Path] from an edge. Returns
         /// false for a missing stroke or any unhandled SubType/TestType/Stage combination.
         /// </summary>
         public unsafe bool CheckFirstPointLastPoint(int SubType, int TestType, int LineIndex, int Stage)
         {
-            int CornerX = 0, CornerY = 0;
+            int PathX = 0, PathY = 0;
             bool rtn = false;
-            int h1 = 0, h2 = 0;
+            int FrameX = 0, FrameY = 0;
 
             if(SubType == 1)
             {
                 // Requires m_physicalWidth and m_physicalHeight to point at non-zero values. A
                 // zero gives an infinite double that is then cast to int.
-                CornerX = (int)(((double)m_PathWidth) * ((double)touchWindowWidth / (double)(*m_physicalWidth)));
-                CornerY = (int)(((double)m_PathWidth) * ((double)touchWindowHeight / (double)(*m_physicalHeight)));
-                h1 = (int)(((double)m_FrameWidth) * ((double)touchWindowWidth / (double)(*m_physicalWidth)));
-                h2 = (int)(((double)m_FrameWidth) * ((double)touchWindowHeight / (double)(*m_physicalHeight)));
+                PathX = (int)(m_PathWidth * ((double)touchWindowWidth / (*m_physicalWidth)));
+                PathY = (int)(m_PathWidth * ((double)touchWindowHeight / (*m_physicalHeight)));
+                FrameX = (int)(m_FrameWidth * ((double)touchWindowWidth / (*m_physicalWidth)));
+                FrameY = (int)(m_FrameWidth * ((double)touchWindowHeight / (*m_physicalHeight)));
             }
             else if(SubType == 2)
             {
                 // Uses the same 96/25.4 pixels-per-mm scaling as check_clockwise_one_stage.
-                CornerX = (int)(((double)m_PathWidth) * 3.779527559055 * ((double)touchWindowWidth / (double)m_MaxResolutionWidth));
-                CornerY = (int)(((double)m_PathWidth) * 3.779527559055 * ((double)touchWindowHeight / (double)m_MaxResolutionHeight));
-                h1 = (int)(((double)m_FrameWidth) * 3.779527559055 * ((double)touchWindowWidth / (double)m_MaxResolutionWidth));
-                h2 = (int)(((double)m_FrameWidth) * 3.779527559055 * ((double)touchWindowHeight / (double)m_MaxResolutionHeight));
+                PathX = (int)(m_PathWidth * 3.779527559055 * ((double)touchWindowWidth / m_MaxResolutionWidth));
+                PathY = (int)(m_PathWidth * 3.779527559055 * ((double)touchWindowHeight / m_MaxResolutionHeight));
+                FrameX = (int)(m_FrameWidth * 3.779527559055 * ((double)touchWindowWidth / m_MaxResolutionWidth));
+                FrameY = (int)(m_FrameWidth * 3.779527559055 * ((double)touchWindowHeight / m_MaxResolutionHeight));
             }
             
 
@@ -733,7 +732,7 @@ namespace testprogram.testitem
             {
                 coordinate* p1;
                 int firstX, firstY, lastX, lastY;
-                bool ptneqTrace, pt1Trace, ptLTrace, pt2Trace, pt = false;
+                bool startTrace, topRightTrace, bottomRightTrace, bottomLeftTrace, endTrace = false;
 
                 p1 = *(line_head + LineIndex);
                 if (p1 == null)
@@ -760,8 +759,8 @@ namespace testprogram.testitem
                             // Stage 2: top-left to bottom-left. Stage 3: bottom-left to
                             // bottom-right.
                             case 0:
-                                if ((firstX >= h1 && firstX <= h1 + CornerX && firstY >= h2 && firstY <= h2 + CornerY)
-                                    && (lastX >= touchWindowWidth - (h1 + CornerX) && lastX <= touchWindowWidth - h1 && lastY >= h2 && lastY <= h2 + CornerY))
+                                if ((firstX >= FrameX && firstX <= FrameX + PathX && firstY >= FrameY && firstY <= FrameY + PathY)
+                                    && (lastX >= touchWindowWidth - (FrameX + PathX) && lastX <= touchWindowWidth - FrameX && lastY >= FrameY && lastY <= FrameY + PathY))
                                 {
                                     rtn = true;
                                     return rtn;
@@ -772,8 +771,8 @@ namespace testprogram.testitem
                                     return rtn;
                                 }
                             case 1:
-                                if ((firstX >= touchWindowWidth - (h1 + CornerX) && firstX <= touchWindowWidth - h1 && firstY >= h2 && firstY <= h2 + CornerY)
-                                    && (lastX >= touchWindowWidth - (h1 + CornerX) && lastX <= touchWindowWidth - h1 && lastY >= touchWindowHeight - (h2 + CornerY) && lastY <= touchWindowHeight - h2))
+                                if ((firstX >= touchWindowWidth - (FrameX + PathX) && firstX <= touchWindowWidth - FrameX && firstY >= FrameY && firstY <= FrameY + PathY)
+                                    && (lastX >= touchWindowWidth - (FrameX + PathX) && lastX <= touchWindowWidth - FrameX && lastY >= touchWindowHeight - (FrameY + PathY) && lastY <= touchWindowHeight - FrameY))
                                 {
                                     rtn = true;
                                     return rtn;
@@ -784,8 +783,8 @@ namespace testprogram.testitem
                                     return rtn;
                                 }
                             case 2:
-                                if ((firstX >= h1 && firstX <= h1 + CornerX && firstY >= h2 && firstY <= h2 + CornerY)
-                                    && (lastX >= h1 && lastX <= h1 + CornerX && lastY >= touchWindowHeight - (h2 + CornerY) && lastY <= touchWindowHeight - h2))
+                                if ((firstX >= FrameX && firstX <= FrameX + PathX && firstY >= FrameY && firstY <= FrameY + PathY)
+                                    && (lastX >= FrameX && lastX <= FrameX + PathX && lastY >= touchWindowHeight - (FrameY + PathY) && lastY <= touchWindowHeight - FrameY))
                                 {
                                     rtn = true;
                                     return rtn;
@@ -796,8 +795,8 @@ namespace testprogram.testitem
                                     return rtn;
                                 }
                             case 3:
-                                if (firstX >= h1 && firstX <= h1 + CornerX && firstY >= touchWindowHeight - (h2 + CornerY) && firstY <= touchWindowHeight - h2
-                                    && (lastX >= touchWindowWidth - (h1 + CornerX) && lastX <= touchWindowWidth - h1 && lastY >= touchWindowHeight - (h2 + CornerY) && lastY <= touchWindowHeight - h2))
+                                if (firstX >= FrameX && firstX <= FrameX + PathX && firstY >= touchWindowHeight - (FrameY + PathY) && firstY <= touchWindowHeight - FrameY
+                                    && (lastX >= touchWindowWidth - (FrameX + PathX) && lastX <= touchWindowWidth - FrameX && lastY >= touchWindowHeight - (FrameY + PathY) && lastY <= touchWindowHeight - FrameY))
                                 {
                                     rtn = true;
                                     return rtn;
@@ -815,62 +814,62 @@ namespace testprogram.testitem
                         // TestType 2 requires a full clockwise lap. The stroke starts top-left,
                         // then touches top-right, bottom-right and bottom-left in order, and ends
                         // back at top-left.
-                        ptneqTrace = false;
-                        ptLTrace = false;
-                        pt1Trace = false;
-                        pt2Trace = false;
-                        pt = false;
+                        startTrace = false;
+                        bottomRightTrace = false;
+                        topRightTrace = false;
+                        bottomLeftTrace = false;
+                        endTrace = false;
                         // Rewinds to the stroke head, because the earlier walk to find the last
                         // point left p1 at the tail.
                         p1 = *(line_head + LineIndex);
-                        if (firstX >= h1 && firstX <= h1 + CornerX && firstY >= h2 && firstY <= h2 + CornerY)
+                        if (firstX >= FrameX && firstX <= FrameX + PathX && firstY >= FrameY && firstY <= FrameY + PathY)
                         {
-                            ptneqTrace = true;
+                            startTrace = true;
                         }
 
                         while (p1 != null)
                         {
                             // Each flag can only be set once its predecessor is set, which
                             // enforces the corner order. The inner false checks can never fire.
-                            if (pt1Trace == false && ptneqTrace == true && p1->X >= touchWindowWidth - (h1 + CornerX) && p1->X <= touchWindowWidth - h1
-                            && p1->Y >= h2 && p1->Y <= h2 + CornerY)
+                            if (topRightTrace == false && startTrace == true && p1->X >= touchWindowWidth - (FrameX + PathX) && p1->X <= touchWindowWidth - FrameX
+                            && p1->Y >= FrameY && p1->Y <= FrameY + PathY)
                             {
-                                if (ptneqTrace == false)
+                                if (startTrace == false)
                                 {
                                     rtn = false;
                                     return rtn;
                                 }
                                 else
                                 {
-                                    pt1Trace = true;
+                                    topRightTrace = true;
                                 }
                             }
 
-                            if (ptLTrace == false && pt1Trace == true && p1->X >= touchWindowWidth - (h1 + CornerX) && p1->X <= touchWindowWidth - h1
-                                && p1->Y >= touchWindowHeight - (h2 + CornerY) && p1->Y <= touchWindowHeight - h2)
+                            if (bottomRightTrace == false && topRightTrace == true && p1->X >= touchWindowWidth - (FrameX + PathX) && p1->X <= touchWindowWidth - FrameX
+                                && p1->Y >= touchWindowHeight - (FrameY + PathY) && p1->Y <= touchWindowHeight - FrameY)
                             {
-                                if (pt1Trace == false)
+                                if (topRightTrace == false)
                                 {
                                     rtn = false;
                                     return rtn;
                                 }
                                 else
                                 {
-                                    ptLTrace = true;
+                                    bottomRightTrace = true;
                                 }
                             }
 
-                            if (pt2Trace == false && ptLTrace == true && p1->X >= h1 && p1->X <= h1 + CornerX
-                                && p1->Y >= touchWindowHeight - (h2 + CornerY) && p1->Y <= touchWindowHeight - h2)
+                            if (bottomLeftTrace == false && bottomRightTrace == true && p1->X >= FrameX && p1->X <= FrameX + PathX
+                                && p1->Y >= touchWindowHeight - (FrameY + PathY) && p1->Y <= touchWindowHeight - FrameY)
                             {
-                                if (ptLTrace == false)
+                                if (bottomRightTrace == false)
                                 {
                                     rtn = false;
                                     return rtn;
                                 }
                                 else
                                 {
-                                    pt2Trace = true;
+                                    bottomLeftTrace = true;
                                     // The walk stops at bottom-left. Only the recorded last point
                                     // is then tested against top-left.
                                     break;
@@ -879,20 +878,20 @@ namespace testprogram.testitem
                             p1 = p1->next;
                         }
 
-                        if (lastX >= h1 && lastX <= h1 + CornerX && lastY >= h2 && lastY <= h2 + CornerY)
+                        if (lastX >= FrameX && lastX <= FrameX + PathX && lastY >= FrameY && lastY <= FrameY + PathY)
                         {
-                            if (pt2Trace == false)
+                            if (bottomLeftTrace == false)
                             {
                                 rtn = false;
                                 return rtn;
                             }
                             else
                             {
-                                pt = true;
+                                endTrace = true;
                             }
                         }
 
-                        if (ptneqTrace == true && pt1Trace == true && ptLTrace == true && pt2Trace == true && pt == true)
+                        if (startTrace == true && topRightTrace == true && bottomRightTrace == true && bottomLeftTrace == true && endTrace == true)
                         {
                             rtn = true;
                             return rtn;
@@ -937,9 +936,9 @@ namespace testprogram.testitem
                         switch (Stage)
                         {
                             case 0:
-                                if (firstX > h1 + CornerX || firstX < h1 || firstY > h2 + CornerY || firstY < h2
-                                    || lastX < touchWindowWidth - (h1 + CornerX) || lastX > touchWindowWidth - h1
-                                    || lastY > h2 + CornerY || lastY < h2)
+                                if (firstX > FrameX + PathX || firstX < FrameX || firstY > FrameY + PathY || firstY < FrameY
+                                    || lastX < touchWindowWidth - (FrameX + PathX) || lastX > touchWindowWidth - FrameX
+                                    || lastY > FrameY + PathY || lastY < FrameY)
                                 {
                                     rtn = false;
                                     return rtn;
@@ -950,8 +949,8 @@ namespace testprogram.testitem
                                     return rtn;
                                 }
                             case 1:
-                                if (firstX < touchWindowWidth - (h1 + CornerX) || firstX > touchWindowWidth - h1 || firstY < h2 || firstY > h2 + CornerY
-                                    || lastX < touchWindowWidth - (h1 + CornerX) || lastX > touchWindowWidth - h1 || lastY < touchWindowHeight - (h2 + CornerY) || lastY > touchWindowHeight - h2)
+                                if (firstX < touchWindowWidth - (FrameX + PathX) || firstX > touchWindowWidth - FrameX || firstY < FrameY || firstY > FrameY + PathY
+                                    || lastX < touchWindowWidth - (FrameX + PathX) || lastX > touchWindowWidth - FrameX || lastY < touchWindowHeight - (FrameY + PathY) || lastY > touchWindowHeight - FrameY)
                                 {
                                     rtn = false;
                                     return rtn;
@@ -962,8 +961,8 @@ namespace testprogram.testitem
                                     return rtn;
                                 }
                             case 2:
-                                if (firstX > h1 + CornerX || firstX < h1 || firstY > h2 + CornerY || firstY < h2
-                                    || lastX > h1 + CornerX || lastX < h1 || lastY < touchWindowHeight - (h2 + CornerY) || lastY > touchWindowHeight - h2)
+                                if (firstX > FrameX + PathX || firstX < FrameX || firstY > FrameY + PathY || firstY < FrameY
+                                    || lastX > FrameX + PathX || lastX < FrameX || lastY < touchWindowHeight - (FrameY + PathY) || lastY > touchWindowHeight - FrameY)
                                 {
                                     rtn = false;
                                     return rtn;
@@ -974,8 +973,8 @@ namespace testprogram.testitem
                                     return rtn;
                                 }
                             case 3:
-                                if (firstX > h1 + CornerX || firstX < h1 || firstY < touchWindowHeight - (h2 + CornerY) || firstY > touchWindowHeight - h2
-                                    || lastX < touchWindowWidth - (h1 + CornerX) || lastX > touchWindowWidth - h1 || lastY < touchWindowHeight - (h2 + CornerY) || lastY > touchWindowHeight - h2)
+                                if (firstX > FrameX + PathX || firstX < FrameX || firstY < touchWindowHeight - (FrameY + PathY) || firstY > touchWindowHeight - FrameY
+                                    || lastX < touchWindowWidth - (FrameX + PathX) || lastX > touchWindowWidth - FrameX || lastY < touchWindowHeight - (FrameY + PathY) || lastY > touchWindowHeight - FrameY)
                                 {
                                     rtn = false;
                                     return rtn;
@@ -986,8 +985,8 @@ namespace testprogram.testitem
                                     return rtn;
                                 }
                             case 4:
-                                if (firstX > h1 + CornerX || firstX < h1 || firstY > h2 + CornerY || firstY < h2
-                                    || lastX < touchWindowWidth - (h1 + CornerX) || lastX > touchWindowWidth - h1 || lastY < touchWindowHeight - (h2 + CornerY) || lastY > touchWindowHeight - h2)
+                                if (firstX > FrameX + PathX || firstX < FrameX || firstY > FrameY + PathY || firstY < FrameY
+                                    || lastX < touchWindowWidth - (FrameX + PathX) || lastX > touchWindowWidth - FrameX || lastY < touchWindowHeight - (FrameY + PathY) || lastY > touchWindowHeight - FrameY)
                                 {
                                     rtn = false;
                                     return rtn;
@@ -998,9 +997,9 @@ namespace testprogram.testitem
                                     return rtn;
                                 }
                             case 5:
-                                if (firstX < touchWindowWidth - (h1 + CornerX) || firstX > touchWindowWidth - h1 ||
-                                    firstY > h2 + CornerY || firstY < h2 || lastX > h1 + CornerX || lastX < h1 ||
-                                    lastY < touchWindowHeight - (h2 + CornerY) || lastY > touchWindowHeight - h2)
+                                if (firstX < touchWindowWidth - (FrameX + PathX) || firstX > touchWindowWidth - FrameX ||
+                                    firstY > FrameY + PathY || firstY < FrameY || lastX > FrameX + PathX || lastX < FrameX ||
+                                    lastY < touchWindowHeight - (FrameY + PathY) || lastY > touchWindowHeight - FrameY)
                                 {
                                     rtn = false;
                                     return rtn;
@@ -1017,10 +1016,10 @@ namespace testprogram.testitem
                         switch (Stage)
                         {
                             case 0:
-                                // TestType 2 uses boxes of size h measured from the raw window
-                                // edges, with CornerX/CornerY unused. Stage 0 runs from top-left
+                                // TestType 2 uses boxes of size Frame measured from the raw window
+                                // edges, with PathX/PathY unused. Stage 0 runs from top-left
                                 // to bottom-right, and stage 1 from top-right to bottom-left.
-                                if (firstX > h1 || firstX < 0 || firstY > h2 || firstY < 0 || lastX < (touchWindowWidth - h1) || lastX > touchWindowWidth || lastY > touchWindowHeight || lastY < (touchWindowHeight - h2))
+                                if (firstX > FrameX || firstX < 0 || firstY > FrameY || firstY < 0 || lastX < (touchWindowWidth - FrameX) || lastX > touchWindowWidth || lastY > touchWindowHeight || lastY < (touchWindowHeight - FrameY))
                                 {
                                     rtn = false;
                                     return rtn;
@@ -1033,7 +1032,7 @@ namespace testprogram.testitem
 
                                 }
                             case 1:
-                                if (firstX < (touchWindowWidth - h1) || firstX > touchWindowWidth || firstY < 0 || firstY > h2 || lastX < 0 || lastX > h1 || lastY < (touchWindowHeight - h2) || lastY > touchWindowHeight)
+                                if (firstX < (touchWindowWidth - FrameX) || firstX > touchWindowWidth || firstY < 0 || firstY > FrameY || lastX < 0 || lastX > FrameX || lastY < (touchWindowHeight - FrameY) || lastY > touchWindowHeight)
                                 {
                                     rtn = false;
                                     return rtn;
