@@ -49,7 +49,7 @@ namespace testprogram.testitem
         public bool m_CheckLineInArea;
         public int m_tempCountDownTime;
         public double m_IniTime;
-        public int m_TenFingerCountinuousCount;
+        public int m_TenFingerContinuousCount;
         public bool m_flagOutOfPath;
         public bool m_flagRetry;
         public bool m_flagNext;
@@ -59,7 +59,7 @@ namespace testprogram.testitem
         public int m_TouchStillComing;
         public int m_DoNotUseAlertWindow;
         public int m_TestTime;
-        public int m_CountinuousCount;
+        public int m_ContinuousCount;
         public int m_CountdownAndShowFail;
 
         public DrawBar()
@@ -115,7 +115,7 @@ namespace testprogram.testitem
             m_pointcount = 0;
             m_DrawTestStage = 0;
             m_DrawTestLineCnt = 0;
-            m_TenFingerCountinuousCount = 0;
+            m_TenFingerContinuousCount = 0;
             m_TouchStillComing = 0;
             m_IniTime = Module1.cun(0);
 
@@ -217,8 +217,8 @@ namespace testprogram.testitem
                 m_DrawTestLineCnt++;
                 if (reached == 4)
                 {
-                    m_TenFingerCountinuousCount++;
-                    if (m_TenFingerCountinuousCount >= Math.Max(1, m_CountinuousCount))
+                    m_TenFingerContinuousCount++;
+                    if (m_TenFingerContinuousCount >= Math.Max(1, m_ContinuousCount))
                     {
                         m_CrossPass = true;
                         m_flagNext = true;
@@ -256,7 +256,7 @@ namespace testprogram.testitem
         private void Fail(string message)
         {
             m_CrossFail = true;
-            m_TenFingerCountinuousCount = 0;
+            m_TenFingerContinuousCount = 0;
             m_ErrorCode = 1705;
             m_ErrorMsg = message;
             m_Console = m_Console + message + Environment.NewLine;

@@ -534,7 +534,7 @@ namespace testprogram.testitem
 
 
             m_IniTime = Module1.cun(0);
-            m_TenFingerCountinuousCount = 0;
+            m_TenFingerContinuousCount = 0;
 
             m_flagOutOfPath = false;
             m_flagRetry = false;
@@ -590,12 +590,12 @@ namespace testprogram.testitem
             }
             if (value.Length > 1)
             {
-                if (!int.TryParse(value[1], out m_CountinuousCount))
-                    m_CountinuousCount = 0;
+                if (!int.TryParse(value[1], out m_ContinuousCount))
+                    m_ContinuousCount = 0;
             }
             else
             {
-                m_CountinuousCount = 0;
+                m_ContinuousCount = 0;
             }
             if (value.Length > 2)
             {

@@ -110,7 +110,7 @@ public static unsafe class DrawBarTests
         string touches = Stroke(10, TL, TR) + Stroke(10, TR, BR, BL, TL) + Stroke(10, TL, TR, BR, BL, TL);
         DrawBar item = Run("ten", "60;2;0", 0, 0, 60, touches);
         Harness.Equal("T_PASS 0 ", Result(item), "result");
-        Harness.Equal("3 2", item.m_DrawTestLineCnt + " " + item.m_TenFingerCountinuousCount, "strokes and laps");
+        Harness.Equal("3 2", item.m_DrawTestLineCnt + " " + item.m_TenFingerContinuousCount, "strokes and laps");
     }
 
     public static void TenFingersRetryAfterStrayStroke()
@@ -132,7 +132,7 @@ public static unsafe class DrawBarTests
         Harness.Equal("T_FAIL 1705 Ten Fingers Test Time Out", Result(item), "time out");
         item = Run("ten", "", 0, 0, 2, "");
         Harness.Equal("T_FAIL 0 ", Result(item), "Esc");
-        Harness.Equal("60 0 0", item.m_TestTime + " " + item.m_CountinuousCount + " " + item.m_CountdownAndShowFail, "config defaults");
+        Harness.Equal("60 0 0", item.m_TestTime + " " + item.m_ContinuousCount + " " + item.m_CountdownAndShowFail, "config defaults");
     }
 
     public static void NoTouchDeviceGivesOpenDeviceError()
